@@ -15,8 +15,8 @@ namespace EasierGroal;
 public class EasierGroalPlugin : BaseUnityPlugin
 {
     public const string Id = "bridavo.skipgroal";
-    public static string Name => "SkipGroal";
-    public static string Version => "0.1.0";
+    public const string Name = "SkipGroal";
+    public const string Version = "0.1.0";
 
     internal static ManualLogSource Log = null!;
     internal static ConfigEntry<bool> SkipWaves = null!;
