@@ -148,7 +148,7 @@ internal static class GroalPatches
             || PlayerData.instance.DefeatedSwampShaman) return;
         GroalRoom.RecordGroalKill(__instance);
         PlayerData.instance.DefeatedSwampShaman = true;
-        EasierGroalPlugin.Log.LogInfo($"Groal skipped");
+        EasierGroalPlugin.Log.LogInfo("Groal skipped");
     }
 
     [HarmonyPrefix, HarmonyPatch(typeof(BattleScene), nameof(BattleScene.DoStartBattle))]
