@@ -85,7 +85,7 @@ internal static class GroalRoom
         }
     }
 
-    internal static RespawnMarker ArenaDoorMarker()
+    internal static RespawnMarker? ArenaDoorMarker()
     {
         // A destroyed Unity object tests false, so a fresh marker is built after the room reloads.
         if (arenaDoorMarker) return arenaDoorMarker;
@@ -93,7 +93,7 @@ internal static class GroalRoom
             t => t.name == ArenaDoor && t.gameObject.scene.name == GroalScene);
         // Returns null while the room's left door isn't loaded; the caller then keeps the game's
         // own spawn point.
-        if (door == null) return null!;
+        if (door == null) return null;
         var go = new GameObject("EasierGroal Arena Respawn");
         go.transform.SetParent(door.transform, false);
         // Uses the door's own respawn spot when it has one, else the door itself.
